@@ -15,9 +15,7 @@ namespace PriroTec.Persistence
         {
             if (IsActive)
             {
-                // The "hh" format is a 12-hour clock, so morning and evening entries print the
-                // same hour.
-                Console.WriteLine(DateTime.Now.ToString("hh:mm:ss.fff")+"-> " + log);
+                Console.WriteLine(DateTime.Now.ToString("HH:mm:ss.fff")+"-> " + log);
             }
         }
 

@@ -322,6 +322,7 @@ namespace RalraVo.PollService
                                                 if (decimal.TryParse(po, out tmpKg) && tmpKg > 0)
                                                 {
                                                     orderAction.OrderLines[0].KgTotal = tmpKg;
+                                                    orderAction.OrderLines[0].SetModified();
                                                 }
                                             }
                                         }

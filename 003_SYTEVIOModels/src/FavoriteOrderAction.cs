@@ -8,9 +8,9 @@ using System.ComponentModel.DataAnnotations;
 namespace SYTEVIO.Models
 {
     /// <summary>
-    /// Sorted by ActionIndex, with the action id breaking ties.
+    /// Sorted by its own Id.
     /// </summary>
-    [OrderBy(Columns = "ActionIndex, orderactions.Id")]
+    [OrderBy(Columns = "Id")]
     public class FavoriteOrderAction : ModelBase
     {
         private PersistenceList<FavoriteOrderLine> orderLines;
@@ -34,7 +34,7 @@ namespace SYTEVIO.Models
         public string Name { get; set; }
 
 
-        [AccessOnQuery("OrderAction_Id", false, true)]
+        [AccessOnQuery("FavoriteOrderAction_Id", false, true)]
         public PersistenceList<FavoriteOrderLine> OrderLines
         {
             // Fetched once by this action's Id, then cached. Assigning a list replaces the cache.

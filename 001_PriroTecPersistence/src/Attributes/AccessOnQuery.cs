@@ -8,6 +8,23 @@ namespace PriroTec.Persistence.Attributes
     public class AccessOnQuery : Attribute
     {
         /// <summary>
+        /// Construct, without access on select or update
+        /// </summary>
+        /// <param name="mappedOnQuery">SQl query</param>
+        public AccessOnQuery(string mappedOnQuery) : this(mappedOnQuery, false, false)
+        {
+        }
+
+        /// <summary>
+        /// Construct, without access on update
+        /// </summary>
+        /// <param name="mappedOnQuery">SQl query</param>
+        /// <param name="accessOnSelect">Set True to read data from result of the SQl query</param>
+        public AccessOnQuery(string mappedOnQuery, bool accessOnSelect) : this(mappedOnQuery, accessOnSelect, false)
+        {
+        }
+
+        /// <summary>
         /// Construct
         /// </summary>
         /// <param name="mappedOnQuery">SQl query</param>

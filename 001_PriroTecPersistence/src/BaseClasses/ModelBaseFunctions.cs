@@ -364,7 +364,7 @@ namespace PriroTec.Persistence.BaseClasses
             {
                 Logger.WriteLine("Get childs for mapping " + mappedOnProperty);
             }
-            return Find<T>(string.Format("{0} = @BindingValue", mappedOnProperty), new { BindingValue = bindingValue_Id });
+            return Find<T>(string.Format("{0} = @BindingValue", mappedOnProperty) + PersistenceHelper.OrderClause<T>(), new { BindingValue = bindingValue_Id });
         }
 
         /// <summary>

@@ -141,9 +141,9 @@ namespace PriroTec.Persistence.Factory
         {
             if (transaction != null)
             {
-                // The transaction field is kept after commit, so later commands keep getting the
-                // finished transaction.
+                // The finished transaction is let go, so later commands run outside it.
                 transaction.Commit();
+                transaction = null;
                 Logger.WriteLine("Transaction committed");
             }
         }

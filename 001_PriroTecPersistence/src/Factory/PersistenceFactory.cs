@@ -199,6 +199,11 @@ namespace PriroTec.Persistence.Factory
             }
         }
 
+        public void Update<T>(List<T> items)
+        {
+            Update<T>(items, false);
+        }
+
         public void Update<T>(List<T> items, bool addWithCustomId)
         {
             Update<T>(items, true, addWithCustomId);
