@@ -62,7 +62,7 @@ namespace Tests
             var unload = Make.Saved(Make.Action(OrderActionTypeEnum.Unload));
             WriteTraces("report.xml",
                 Trace("12", "AB-12", Property("AID", "3-" + load.Id) + Property("LID", "LT-1") + Report("LADEN", Answer("AANTLO", "4"), Answer("AANTRET", "1"), Answer("PBNR", "CMR-0815"), Answer("OPME", "dock 4"), Answer("GEW1", "812.5"))),
-                Trace("13", "AB-12", Property("AID", "3-" + unload.Id) + Property("LID", "LT-2") + Report("LOSSEN", Answer("AANTLO", "6"), Answer("AANTRET", "2"))));
+                Trace("13", "AB-12", Property("AID", "3-" + unload.Id) + Report("LOSSEN", Answer("AANTLO", "6"), Answer("AANTRET", "2"))));
             new Service();
 
             var read = ModelBaseFunctions.Get<OrderAction>(load.Id);
@@ -92,8 +92,11 @@ namespace Tests
             File.WriteAllText("jobfiles/arrived.pdf", "pdf");
             File.WriteAllText("jobfiles/other.pdf", "pdf");
             File.WriteAllText("escape.pdf", "pdf");
+            Directory.CreateDirectory("documents/77");
+            File.WriteAllText("documents/77/arrived.pdf", "old");
             File.WriteAllLines("downloadfiles.txt", new[]
             {
+                now + "##77##",
                 now + "##77##arrived.pdf",
                 now + "##77##waiting.pdf",
                 DateTime.Now.AddDays(-4).Ticks + "##77##expired.pdf",
@@ -113,10 +116,11 @@ namespace Tests
         public void P4_LifetimeTraceChangesTheLifetimeId()
         {
             var action = Make.Saved(Make.Action(OrderActionTypeEnum.Load));
-            WriteTraces("lifetime.xml", Trace("10", "AB-12", Property("AID", "1-" + action.Id) + Property("LID", "LT-9")));
+            WriteTraces("lifetime.xml", Trace("10", "AB-12", Property("AID", "1-" + action.Id) + Property("LID", "LT-9")), Trace("10", "AB-12", Property("AID", "1-" + action.Id)));
             new Service();
 
             Assert.Equal("LT-9", ModelBaseFunctions.Get<OrderAction>(action.Id).Lifetime_Id);
+            Assert.Empty(Directory.GetFiles("traces"));
         }
 
         [Fact]
@@ -136,7 +140,7 @@ namespace Tests
         public void P6_ProcessedFilesGoAndFailingFilesStay()
         {
             var action = Make.Saved(Make.Action(OrderActionTypeEnum.Load));
-            WriteTraces("good.xml", Trace("10", "AB-12", Property("AID", "1-" + action.Id) + Property("LID", "LT-3")));
+            WriteTraces("good.xml", Trace("10", "AB-12", Property("AID", "1-" + action.Id) + Property("LID", "LT-3")), Trace("12", "AB-12", "<property><key>AFRE</key></property>"));
             WriteTraces("bad.xml", Trace("12", "AB-12", Property("AID", "3-" + action.Id) + Property("LID", "LT-4") + Report("LADEN", Answer("AANTLO", "vier"))));
             new Service();
 

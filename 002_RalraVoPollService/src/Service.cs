@@ -64,14 +64,14 @@ namespace RalraVo.PollService
                     foreach (string line in downloadFiles)
                     {
                         // Each line holds ticks##order##file, as written by addDownloadFile; a
-                        // line with fewer than three parts throws and ends processing of the whole
-                        // list.
+                        // line with fewer than three parts, such as one with an empty file name,
+                        // is skipped like an invalid name.
                         string[] parts = line.Split(new string[] { "##" }, StringSplitOptions.RemoveEmptyEntries);
 
                         // Both the order number and the file name become path segments, so
                         // anything that is not a bare file name is rejected before any path is
                         // built.
-                        if (!IsPlainFileName(parts[2]) || !IsPlainFileName(parts[1]))
+                        if (parts.Length < 3 || !IsPlainFileName(parts[2]) || !IsPlainFileName(parts[1]))
                         {
                             this.LogError("Skipping download entry with invalid file name: " + line);
                             continue;
@@ -86,9 +86,8 @@ namespace RalraVo.PollService
 
                             this.LogError("Copy file by order " + parts[1] + " --> " + parts[2]);
 
-                            // File.Copy without overwrite throws if the target already exists,
-                            // which aborts the loop before downloadfiles.txt is rewritten.
-                            File.Copy(this.jobFileDir + parts[2], this.destinationJobFileDir + parts[1] + "/" + parts[2]);
+                            // A file of the same name already in the order folder is overwritten.
+                            File.Copy(this.jobFileDir + parts[2], this.destinationJobFileDir + parts[1] + "/" + parts[2], true);
                             System.Threading.Thread.Sleep(50);
                             File.Delete(this.jobFileDir + parts[2]);
                         }
@@ -205,14 +204,17 @@ namespace RalraVo.PollService
                 }
                 finally
                 {
-                    // If the StringReader constructor throws, sr stays null and Close throws here.
-                    sr.Close();
+                    // sr stays null when the StringReader constructor throws.
+                    if (sr != null)
+                    {
+                        sr.Close();
+                    }
                 }
 
                 if (report != null && (report.id == "LADEN" || report.id == "LOSSEN"))
                 {
                     var answers = report.Answer.ToList();
-                    var AID = trace.property.First(x => x.key == "AID").value;
+                    var AID = trace.property.FirstOrDefault(x => x.key == "AID")?.value;
                     // An AID containing "-m" is skipped entirely; a valid one has the form
                     // shift-id, for example "3-1542", which gives order action 1542.
                     if (!String.IsNullOrEmpty(AID) && !AID.Contains("-m"))
@@ -329,7 +331,7 @@ namespace RalraVo.PollService
                                     }
 
                                     //check if lifetime has a lifetime id and change it accordingly
-                                    orderAction.Lifetime_Id = trace.property.First(x => x.key == "LID").value ?? orderAction.Lifetime_Id;
+                                    orderAction.Lifetime_Id = trace.property.FirstOrDefault(x => x.key == "LID")?.value ?? orderAction.Lifetime_Id;
 
                                     orderAction.SetModified();
                                     ModelBaseFunctions.Update(orderAction);
@@ -407,8 +409,8 @@ namespace RalraVo.PollService
                             var orderAction = ModelBaseFunctions.Get<OrderAction>(tmpId);
                             if (orderAction != null)
                             {
-                                // The same LID rule applies: First throws when LID is missing.
-                                orderAction.Lifetime_Id = trace.property.First(x => x.key == "LID").value ?? orderAction.Lifetime_Id;
+                                // The same LID rule applies: a missing LID keeps the old one.
+                                orderAction.Lifetime_Id = trace.property.FirstOrDefault(x => x.key == "LID")?.value ?? orderAction.Lifetime_Id;
                                 orderAction.SetModified();
                                 ModelBaseFunctions.Update(orderAction);
                             }
