@@ -138,6 +138,7 @@ namespace Tests
             var leaves = hours.Leaves(2026);
             Assert.Equal(new[] { inYear.Id, overNewYear.Id }, leaves.Select(x => x.Id));
             Assert.Equal("Jan van Smit", leaves[1].Driver.Name);
+            Assert.Equal("Jan Smit", new Driver { FirstName = "Jan", MiddleName = null, LastName = "Smit" }.Name);
         }
 
         [Fact]

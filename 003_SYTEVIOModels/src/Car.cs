@@ -27,9 +27,9 @@ namespace SYTEVIO.Models
             }
             set
             {
-                // Stored upper case. A null value throws on ToUpper.
+                // Stored upper case. A null value is stored as null.
                 carLicense = value;
-                carLicense = carLicense.ToUpper();
+                carLicense = carLicense?.ToUpper();
             }
         }
 

@@ -94,11 +94,10 @@ namespace SYTEVIO.Models
             {
                 string value = FirstName;
 
-                // This reads the field, not the property, so it counts on the field having been
-                // set to empty rather than null.
-                if (middleName.Length > 0)
+                // The property turns a null middle name into an empty string.
+                if (MiddleName.Length > 0)
                 {
-                    value += " " + middleName;
+                    value += " " + MiddleName;
                 }
 
                 value += " " + LastName;

@@ -452,8 +452,8 @@ namespace SYTEVIO.Models
                 return orderLines;
             }
             // The query sets a coded marker "FT-" plus the freight type in each line, and this
-            // setter swaps it for a label; type 0 gives no label. An action with no lines gives
-            // null here, and Replace then throws.
+            // setter swaps it for a label; type 0 gives no label. An action with no lines leaves
+            // the field null, as Dapper does not call the setter for a NULL column.
             set
             {
                 orderLines = value;

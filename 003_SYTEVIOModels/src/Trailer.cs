@@ -9,7 +9,7 @@ namespace SYTEVIO.Models
 {
     /// <summary>
     /// LicenceNumber is stored in upper case, so sorting and comparing by it ignores the case the
-    /// plate was typed in. Assigning null throws.
+    /// plate was typed in. Assigning null stores null.
     /// </summary>
     [OrderBy(Columns = "LicenceNumber")]
     public class Trailer : ModelBase
@@ -21,7 +21,7 @@ namespace SYTEVIO.Models
         private string licenceNumber;
         [MappedProperty]
         [Required]
-        public string LicenceNumber { get { return licenceNumber; } set { licenceNumber = value.ToUpper(); } }
+        public string LicenceNumber { get { return licenceNumber; } set { licenceNumber = value?.ToUpper(); } }
 
         [MappedProperty]
         [Required]
@@ -79,9 +79,9 @@ namespace SYTEVIO.Models
             {
                 if (Inspection.Year > 1)
                 {
-                    // TimeSpan.Days truncates, so parts of a day inside the 14-day window count as
-                    // zero and already pass; the second test is covered by the first.
-                    if (((DateTime.Now - Inspection.AddDays(-14)).Days >= 0) || Inspection < DateTime.Now)
+                    // TotalDays keeps parts of a day, so the window starts exactly 14 days before;
+                    // the second test is covered by the first.
+                    if (((DateTime.Now - Inspection.AddDays(-14)).TotalDays >= 0) || Inspection < DateTime.Now)
                     {
                         return true;
                     }
@@ -107,7 +107,7 @@ namespace SYTEVIO.Models
                 {
                     if (CfkDate.Year > 1)
                     {
-                        if (((DateTime.Now - CfkDate.AddDays(-14)).Days >= 0) || CfkDate < DateTime.Now)
+                        if (((DateTime.Now - CfkDate.AddDays(-14)).TotalDays >= 0) || CfkDate < DateTime.Now)
                         {
                             return true;
                         }
