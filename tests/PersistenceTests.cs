@@ -20,6 +20,16 @@ namespace Tests.CheckerModels
 
         [MappedProperty]
         public decimal Weight { get; set; }
+
+        [MappedProperty]
+        public int Index { get; set; }
+    }
+
+    [TableOptions(Name = "Widget")]
+    public class Labelled : ModelBase
+    {
+        [MappedProperty]
+        public string Name { get; set; }
     }
 }
 
@@ -43,12 +53,13 @@ namespace Tests
             var f = new PersistenceFactory();
             f.ExecutePlainQuery("DROP TABLE IF EXISTS gadgets");
             new DbModelChecker().CheckAllModelsInNamespace("Tests.CheckerModels");
-            Assert.Equal(new[] { "Id", "Name", "Weight", "Modified" }, Columns("gadgets"));
+            Assert.Equal(new[] { "Id", "Name", "Weight", "Index", "Modified" }, Columns("gadgets"));
 
-            f.ExecutePlainQuery("ALTER TABLE gadgets DROP COLUMN Weight");
+            f.ExecutePlainQuery("ALTER TABLE gadgets DROP COLUMN Weight, DROP COLUMN `Index`");
             new DbModelChecker().Check(new CheckerModels.Gadget(), f);
             f.Connection.Disconnect();
             Assert.Contains("Weight", Columns("gadgets"));
+            Assert.Contains("Index", Columns("gadgets"));
         }
 
         [Fact]
@@ -139,6 +150,7 @@ namespace Tests
             var shortcut = "orderactions.Id = @id".Join<OrderAction>(new { id = action.Id }).Single();
             Assert.Equal(address.Name, shortcut.loadAddress.Name);
             Assert.Equal(action.Id, action.Id.Get<OrderAction>().Id);
+            Assert.Contains(ModelBaseFunctions.Join<OrderAction>(null), x => x.Id == action.Id);
         }
 
         [Fact]
@@ -155,8 +167,12 @@ namespace Tests
                 units.Add(unit);
             }
             f.UpdateFast(units, false, false, new string[] { });
+            units[0].ShortCode = "FAST";
+            units[0].SetModified();
+            f.UpdateFast(units, false, false, new string[] { });
             string where = "Name LIKE '%" + tag + "'";
             Assert.Equal(2, f.NumRows("SELECT COUNT(*) FROM transportationunits WHERE " + where));
+            Assert.Equal("FAST", f.GetSingle(new TransportationUnit(), units[0].Id).ShortCode);
             Assert.Equal(3m, f.SumQuery("SELECT SUM(DepositValue) FROM transportationunits WHERE " + where));
 
             var found = f.Find(new TransportationUnit(), where);
@@ -170,8 +186,17 @@ namespace Tests
             f.Update(new List<TransportationUnit> { single });
             Assert.Equal("UPD", f.Query<TransportationUnit>("SELECT * FROM transportationunits WHERE Id = " + single.Id).Single().ShortCode);
 
+            // A row that cannot be read fails the read, and the connection goes on.
+            f.ExecutePlainQuery("UPDATE transportationunits SET Modified = '0000-00-00' WHERE Id = " + found[0].Id);
+            Assert.ThrowsAny<Exception>(() => f.GetSingle(new TransportationUnit(), found[0].Id));
             f.Delete(new TransportationUnit(), found[0].Id);
             Assert.Equal(1, f.NumRows("SELECT COUNT(*) FROM transportationunits WHERE " + where));
+            new DbModelChecker().Check(new CheckerModels.Labelled(), f);
+            var labelled = new CheckerModels.Labelled { Name = tag };
+            labelled.SetAdded();
+            f.Update(new List<CheckerModels.Labelled> { labelled });
+            f.Delete(labelled, labelled.Id);
+            Assert.Empty(f.Find(new CheckerModels.Labelled(), "Id = " + labelled.Id));
             var line = Make.Line(1, 1);
             line.OrderAction_Id = single.Id;
             f.Update(new List<OrderLine> { line }, false);
@@ -190,6 +215,11 @@ namespace Tests
             f.Connection.BeginTransaction();
             f.ExecutePlainQuery("INSERT INTO transportationunits (Name, Modified) VALUES ('" + name + "', NOW())");
             f.Connection.CommitTransaction();
+            Assert.Equal(1, f.NumRows("SELECT COUNT(*) FROM transportationunits WHERE Name = '" + name + "'"));
+            f.Connection.BeginTransaction();
+            f.Connection.Disconnect();
+            Assert.ThrowsAny<Exception>(() => f.Connection.Connect("NoSuchEntry"));
+            f.Connection.Connect();
             Assert.Equal(1, f.NumRows("SELECT COUNT(*) FROM transportationunits WHERE Name = '" + name + "'"));
             f.Connection.Disconnect();
         }

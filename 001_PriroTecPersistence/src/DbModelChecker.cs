@@ -57,17 +57,22 @@ namespace PriroTec.Persistence
                 );
 
             var connection = new PersistenceFactory();
-
-            foreach (Type type in types)
+            connection.Connection.Connect();
+            try
             {
-                // Each model needs a public parameterless constructor or CreateInstance throws.
-                object obj = Activator.CreateInstance(type.UnderlyingSystemType);
-                Console.WriteLine("checking " + type.Name);
-                this.Check(obj, connection);
+                foreach (Type type in types)
+                {
+                    // Each model needs a public parameterless constructor or CreateInstance throws.
+                    object obj = Activator.CreateInstance(type.UnderlyingSystemType);
+                    Console.WriteLine("checking " + type.Name);
+                    this.Check(obj, connection);
+                }
             }
-
-            // One factory is reused for all models and disconnected once at the end.
-            connection.Connection.Disconnect();
+            finally
+            {
+                // One factory is reused for all models and disconnected once at the end.
+                connection.Connection.Disconnect();
+            }
         }
 
         /// <summary>
@@ -79,18 +84,25 @@ namespace PriroTec.Persistence
             var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(t => t.GetTypes()).Where(t => t.IsClass && t.Namespace == name);
 
             var connection = new PersistenceFactory();
-            foreach (Type type in types)
+            connection.Connection.Connect();
+            try
             {
-                // Matches by name text only, so any base type whose name contains "ModelBase"
-                // qualifies, but only as the direct base.
-                if (type.BaseType.Name.Contains("ModelBase"))
+                foreach (Type type in types)
                 {
-                    object obj = Activator.CreateInstance(type.UnderlyingSystemType);
-                    Console.WriteLine("checking " + type.Name);
-                    this.Check(obj, connection);
+                    // Matches by name text only, so any base type whose name contains "ModelBase"
+                    // qualifies, but only as the direct base.
+                    if (type.BaseType.Name.Contains("ModelBase"))
+                    {
+                        object obj = Activator.CreateInstance(type.UnderlyingSystemType);
+                        Console.WriteLine("checking " + type.Name);
+                        this.Check(obj, connection);
+                    }
                 }
             }
-            connection.Connection.Disconnect();
+            finally
+            {
+                connection.Connection.Disconnect();
+            }
         }
 
         /// <summary>
@@ -104,8 +116,7 @@ namespace PriroTec.Persistence
             PersistenceHelper helper = new PersistenceHelper();
 
             Type t = model.GetType();
-            string tableName = t.Name;
-            tableName = PersistenceHelper.MakeNameDbFriendly(tableName);
+            string tableName = PersistenceHelper.TableName(t);
 
             // Lists tables of the current schema only; the comparison below is case-sensitive on
             // the friendly name.
@@ -181,7 +192,7 @@ namespace PriroTec.Persistence
             {
                 // Existing tables are only extended; columns are never altered, renamed or
                 // dropped.
-                List<TableColumn> results2 = con.Query<TableColumn>("SHOW columns FROM " + tableName).ToList();
+                List<TableColumn> results2 = con.Query<TableColumn>("SHOW columns FROM `" + tableName + "`").ToList();
 
                 foreach (var pi in t.GetProperties())
                 {
@@ -225,7 +236,7 @@ namespace PriroTec.Persistence
 
                         // A property type not listed above leaves the type empty and the ALTER
                         // statement is invalid.
-                        string query = "ALTER TABLE " + tableName + " ADD " + pi.Name + " " + query2;
+                        string query = "ALTER TABLE `" + tableName + "` ADD `" + pi.Name + "` " + query2;
                         f.ExecutePlainQuery(query);
                     }
                 }

@@ -89,8 +89,14 @@ namespace PriroTec.Persistence
             // A connection is opened and closed per call; for many lists share one through
             // UpdateWithFactory.
             monitor.Connection.Connect();
-            monitor.Update(actual, false);
-            monitor.Connection.Disconnect();
+            try
+            {
+                monitor.Update(actual, false);
+            }
+            finally
+            {
+                monitor.Connection.Disconnect();
+            }
         }
 
         /// <summary>

@@ -45,7 +45,10 @@ namespace PriroTec.Persistence.BaseClasses
             }
             catch (Exception ex)
             {
-                f.Connection.Disconnect();
+                if (f_created)
+                {
+                    f.Connection.Disconnect();
+                }
                 throw ex;
             }
         }
@@ -54,114 +57,139 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
-            string tableName = PersistenceHelper.TableName<T>();
-            string orderClause = PersistenceHelper.OrderClause<T>();
-
-            string query = "SELECT " + tableName + ".* FROM " + tableName + " " + orderClause;
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
-            }
-            IEnumerable<T> objects = cn.Query<T>(query);
-            if (Logger.IsActive)
-            {
-                Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
-            }
-            f.Connection.Disconnect();
+                var cn = f.Connection.GetConnection();
+                string tableName = PersistenceHelper.TableName<T>();
+                string orderClause = PersistenceHelper.OrderClause<T>();
 
-            return new PersistenceList<T>(objects);
+                string query = "SELECT " + tableName + ".* FROM " + tableName + " " + orderClause;
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+                IEnumerable<T> objects = cn.Query<T>(query);
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                }
+                return new PersistenceList<T>(objects);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
         public static PersistenceList<T> Find<T>(string whereString) where T : ModelBase, new()
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
-
-            string tableName = PersistenceHelper.TableName<T>();
-            string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
-            checkQuery(query);
-
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
+                var cn = f.Connection.GetConnection();
+
+                string tableName = PersistenceHelper.TableName<T>();
+                string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
+                checkQuery(query);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+
+                var objects = cn.Query<T>(query, buffered: true);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                }
+                return new PersistenceList<T>(objects);
             }
-
-            var objects = cn.Query<T>(query, buffered: true);
-
-            if (Logger.IsActive)
+            finally
             {
-                Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                f.Connection.Disconnect();
             }
-            f.Connection.Disconnect();
-
-            return new PersistenceList<T>(objects);
         }
         public static PersistenceList<T> Find<T>(string whereString, object parameters) where T : ModelBase, new()
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
-
-            string tableName = PersistenceHelper.TableName<T>();
-            string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
-            checkQuery(query);
-
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
+                var cn = f.Connection.GetConnection();
+
+                string tableName = PersistenceHelper.TableName<T>();
+                string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
+                checkQuery(query);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+
+                var objects = cn.Query<T>(query, parameters, buffered: true);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                }
+                return new PersistenceList<T>(objects);
             }
-
-            var objects = cn.Query<T>(query, parameters, buffered: true);
-
-            if (Logger.IsActive)
+            finally
             {
-                Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                f.Connection.Disconnect();
             }
-            f.Connection.Disconnect();
-
-            return new PersistenceList<T>(objects);
         }
 
         public static PersistenceList<T> Find<T>(string whereString, object parameters, string connectionStringName) where T : ModelBase, new()
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect(connectionStringName);
-            var cn = f.Connection.GetConnection();
-
-            string tableName = PersistenceHelper.TableName<T>();
-            string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
-            checkQuery(query);
-
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
+                var cn = f.Connection.GetConnection();
+
+                string tableName = PersistenceHelper.TableName<T>();
+                string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE " + whereString;
+                checkQuery(query);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+
+                var objects = cn.Query<T>(query, parameters, buffered: true);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                }
+                return new PersistenceList<T>(objects);
             }
-
-            var objects = cn.Query<T>(query, parameters, buffered: true);
-
-            if (Logger.IsActive)
+            finally
             {
-                Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                f.Connection.Disconnect();
             }
-            f.Connection.Disconnect();
-
-            return new PersistenceList<T>(objects);
         }
 
         public static PersistenceList<T> Query<T>(string query) where T : ModelBase, new()
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
+            try
+            {
+                var cn = f.Connection.GetConnection();
 
-            checkQuery(query);
+                checkQuery(query);
 
-            var objects = cn.Query<T>(query);
+                var objects = cn.Query<T>(query);
 
-            f.Connection.Disconnect();
-
-            return new PersistenceList<T>(objects);
+                return new PersistenceList<T>(objects);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         public static int NumRows(string query)
@@ -169,9 +197,15 @@ namespace PriroTec.Persistence.BaseClasses
             checkQuery(query);
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var y = f.Connection.GetConnection().ExecuteScalar(query);
-            f.Connection.Disconnect();
-            return Convert.ToInt32(y);
+            try
+            {
+                var y = f.Connection.GetConnection().ExecuteScalar(query);
+                return Convert.ToInt32(y);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         public static decimal SumQuery(string query)
@@ -184,21 +218,26 @@ namespace PriroTec.Persistence.BaseClasses
             checkQuery(query);
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
+                var cn = f.Connection.GetConnection();
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+                var totalValue = cn.ExecuteScalar(query, parameters);
+                if (totalValue == null || totalValue.GetType() == typeof(DBNull))
+                {
+                    return Decimal.Zero;
+                }
+                else
+                {
+                    return Convert.ToDecimal(totalValue);
+                }
             }
-            var totalValue = cn.ExecuteScalar(query, parameters);
-            f.Connection.Disconnect();
-
-            if (totalValue == null || totalValue.GetType() == typeof(DBNull))
+            finally
             {
-                return Decimal.Zero;
-            }
-            else
-            {
-                return Convert.ToDecimal(totalValue);
+                f.Connection.Disconnect();
             }
         }
 
@@ -282,7 +321,7 @@ namespace PriroTec.Persistence.BaseClasses
                 queryBuilder.AppendLine(whereString);
             }
 
-            if (!whereString.ToLower(CultureInfo.InvariantCulture).Contains("order by"))
+            if (whereString == null || !whereString.ToLower(CultureInfo.InvariantCulture).Contains("order by"))
             {
                 queryBuilder.AppendLine(orderClause);
             }
@@ -331,27 +370,31 @@ namespace PriroTec.Persistence.BaseClasses
                 factory = new PersistenceFactory();
                 factory.Connection.Connect();
             }
-            var cn = factory.Connection.GetConnection();
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine("join query: " + query);
+                var cn = factory.Connection.GetConnection();
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine("join query: " + query);
+                }
+
+                var objects = cn.Query<T>(query, types.ToArray(), map, parameters);
+
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                }
+
+                return new PersistenceList<T>(objects);
             }
-
-            var objects = cn.Query<T>(query, types.ToArray(), map, parameters);
-
-            if (Logger.IsActive)
+            finally
             {
-                Logger.WriteLine(string.Format("returned {0} rows", objects.Count()));
+                if (createdFactory)
+                {
+                    //we as a function will disconnect.
+                    factory.Connection.Disconnect();
+                }
             }
-            if (createdFactory)
-            {
-                //we as a function will disconnect.
-                factory.Connection.Disconnect();
-            }
-
-
-
-            return new PersistenceList<T>(objects);
         }
 
         #endregion Join Queries
@@ -375,16 +418,21 @@ namespace PriroTec.Persistence.BaseClasses
             string tableName = PersistenceHelper.TableName<T>();
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var cn = f.Connection.GetConnection();
-            string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE Id = @Id";
-            if (Logger.IsActive)
+            try
             {
-                Logger.WriteLine(query);
+                var cn = f.Connection.GetConnection();
+                string query = "SELECT " + tableName + ".* FROM " + tableName + " WHERE Id = @Id";
+                if (Logger.IsActive)
+                {
+                    Logger.WriteLine(query);
+                }
+                var objects = cn.Query<T>(query, new { Id = id });
+                return objects.SingleOrDefault();
             }
-            var objects = cn.Query<T>(query, new { Id = id });
-            f.Connection.Disconnect();
-
-            return objects.SingleOrDefault();
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
         #endregion ShortCuts
 
@@ -397,10 +445,16 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var type = Activator.CreateInstance(item.GetType()).GetType();
-            type.GetProperty("RowState").SetValue(item, DataRowState.Added, null);
-            f.Update(new PersistenceList<T> { item });
-            f.Connection.Disconnect();
+            try
+            {
+                var type = Activator.CreateInstance(item.GetType()).GetType();
+                type.GetProperty("RowState").SetValue(item, DataRowState.Added, null);
+                f.Update(new PersistenceList<T> { item });
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         /// <summary>
@@ -410,10 +464,16 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var type = Activator.CreateInstance(item.GetType()).GetType();
-            type.GetProperty("RowState").SetValue(item, DataRowState.Added, null);
-            f.Update(new PersistenceList<T> { item }, true);
-            f.Connection.Disconnect();
+            try
+            {
+                var type = Activator.CreateInstance(item.GetType()).GetType();
+                type.GetProperty("RowState").SetValue(item, DataRowState.Added, null);
+                f.Update(new PersistenceList<T> { item }, true);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         /// <summary>
@@ -433,26 +493,38 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var type = Activator.CreateInstance(item.GetType()).GetType();
-            if ((DataRowState)type.GetProperty("RowState").GetValue(item, null) == DataRowState.Unchanged)
+            try
             {
-                type.GetProperty("RowState").SetValue(item, DataRowState.Modified, null);
+                var type = Activator.CreateInstance(item.GetType()).GetType();
+                if ((DataRowState)type.GetProperty("RowState").GetValue(item, null) == DataRowState.Unchanged)
+                {
+                    type.GetProperty("RowState").SetValue(item, DataRowState.Modified, null);
+                }
+                f.Update(new PersistenceList<T> { item });
             }
-            f.Update(new PersistenceList<T> { item });
-            f.Connection.Disconnect();
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         public static void UpdateSelf<T>(T item)
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var type = Activator.CreateInstance(item.GetType()).GetType();
-            if ((DataRowState)type.GetProperty("RowState").GetValue(item, null) == DataRowState.Unchanged)
+            try
             {
-                type.GetProperty("RowState").SetValue(item, DataRowState.Modified, null);
+                var type = Activator.CreateInstance(item.GetType()).GetType();
+                if ((DataRowState)type.GetProperty("RowState").GetValue(item, null) == DataRowState.Unchanged)
+                {
+                    type.GetProperty("RowState").SetValue(item, DataRowState.Modified, null);
+                }
+                f.Update(new PersistenceList<T> { item }, false, false);
             }
-            f.Update(new PersistenceList<T> { item }, false, false);
-            f.Connection.Disconnect();
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         public static void UpdateSelf<T>(T item, PersistenceFactory factory)
@@ -498,18 +570,30 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            var type = Activator.CreateInstance(item.GetType()).GetType();
-            type.GetProperty("RowState").SetValue(item, DataRowState.Deleted, null);
-            f.Update(new PersistenceList<T> { item });
-            f.Connection.Disconnect();
+            try
+            {
+                var type = Activator.CreateInstance(item.GetType()).GetType();
+                type.GetProperty("RowState").SetValue(item, DataRowState.Deleted, null);
+                f.Update(new PersistenceList<T> { item });
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         public static void Remove<T>(T item, int id)
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            f.Delete(item, id);
-            f.Connection.Disconnect();
+            try
+            {
+                f.Delete(item, id);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         /// <summary>
@@ -519,8 +603,14 @@ namespace PriroTec.Persistence.BaseClasses
         {
             PersistenceFactory f = new PersistenceFactory();
             f.Connection.Connect();
-            f.DeleteChilds(item, mapping, id);
-            f.Connection.Disconnect();
+            try
+            {
+                f.DeleteChilds(item, mapping, id);
+            }
+            finally
+            {
+                f.Connection.Disconnect();
+            }
         }
 
         #endregion CRUD operations

@@ -25,7 +25,7 @@ namespace PriroTec.Persistence.Factory
         {
             if (connection == null)
             {
-                // Connect can leave the field null on failure, so callers may still receive null.
+                // Connect throws when the open fails, so callers never receive null.
                 Connect();
             }
             return connection;
@@ -53,8 +53,8 @@ namespace PriroTec.Persistence.Factory
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
-                // Without the fallback switch a failed open leaves connection null and returns
-                // quietly, with no exception to the caller.
+                // A failed open leaves connection null and hands the error to the caller, unless the
+                // fallback switch is on and its one retry succeeds.
                 if (Logger.UseConnectionFallback)
                 {
                     try
@@ -72,11 +72,13 @@ namespace PriroTec.Persistence.Factory
                     {
                         connection = null;
                         Console.WriteLine("Fallback to connect failed");
+                        throw;
                     }
                 }
                 else
                 {
                     connection = null;
+                    throw;
                 }
                 return;
             }
@@ -88,16 +90,22 @@ namespace PriroTec.Persistence.Factory
 
         public void Connect(string connectionConfigString)
         {
+            if (connection != null)
+            {
+                // A connection opened before is closed, not left open behind the new one.
+                Disconnect();
+            }
             try
             {
-                // Unlike Connect(), a failed open here leaves the failed connection object in
-                // place, and "Connection opened" is still logged.
+                // As in Connect(), a failed open leaves connection null and hands the error on.
                 connection = new MySqlConnection(ConfigurationManager.ConnectionStrings[connectionConfigString].ConnectionString);
                 connection.Open();
             }
             catch (Exception e)
             {
                 Console.WriteLine(e.ToString());
+                connection = null;
+                throw;
             }
             if (Logger.IsActive)
             {
@@ -114,6 +122,8 @@ namespace PriroTec.Persistence.Factory
             connection.Close();
             connection.Dispose();
             connection = null;
+            // A transaction not committed ends with its connection.
+            transaction = null;
             if (Logger.IsActive)
             {
                 Logger.WriteLine("Connection closed");

@@ -124,8 +124,7 @@ namespace PriroTec.Persistence.Factory
 
         public void Delete<T>(T t, int id)
         {
-            string tableName = t.GetType().Name;
-            tableName = PersistenceHelper.MakeNameDbFriendly(tableName);
+            string tableName = PersistenceHelper.TableName(t.GetType());
 
             MySqlCommand mySqlCommand = connection.CreateCommand();
             mySqlCommand.CommandText = "DELETE FROM " + tableName + " WHERE Id = " + id.ToString();
@@ -140,8 +139,7 @@ namespace PriroTec.Persistence.Factory
 
         public void DeleteChilds<T>(T t, string mapping, int id)
         {
-            string tableName = t.GetType().Name;
-            tableName = PersistenceHelper.MakeNameDbFriendly(tableName);
+            string tableName = PersistenceHelper.TableName(t.GetType());
 
             MySqlCommand mySqlCommand = connection.CreateCommand();
             mySqlCommand.CommandText = "DELETE FROM " + tableName + " WHERE " + mapping + " = " + id.ToString();
@@ -189,7 +187,7 @@ namespace PriroTec.Persistence.Factory
 
             var result = cmd.ExecuteScalar();
 
-            if (result.GetType() != typeof(DBNull))
+            if (result != null && result.GetType() != typeof(DBNull))
             {
                 return Convert.ToDecimal(result);
             }
@@ -221,10 +219,16 @@ namespace PriroTec.Persistence.Factory
 
             PersistenceFactory pla = new PersistenceFactory();
             pla.Connection.Connect();
-            IEnumerable<T> selectResult = SqlMapper.Query<T>(pla.Connection.GetConnection(), query);
-            pla.Connection.Disconnect();
+            try
+            {
+                IEnumerable<T> selectResult = SqlMapper.Query<T>(pla.Connection.GetConnection(), query);
 
-            return new List<T>(selectResult);
+                return new List<T>(selectResult);
+            }
+            finally
+            {
+                pla.Connection.Disconnect();
+            }
         }
 
         public List<T> DapperQuery<T>(string query) where T : new()
@@ -238,10 +242,16 @@ namespace PriroTec.Persistence.Factory
             }
 
             Connection.Connect();
-            IEnumerable<T> selectResult = SqlMapper.Query<T>(Connection.GetConnection(), query);
-            Connection.Disconnect();
+            try
+            {
+                IEnumerable<T> selectResult = SqlMapper.Query<T>(Connection.GetConnection(), query);
 
-            return new List<T>(selectResult);
+                return new List<T>(selectResult);
+            }
+            finally
+            {
+                Connection.Disconnect();
+            }
         }
 
         public void Update<T>(List<T> items, bool accessOnQuery, bool addWithCustomId) //addWithCustomId = true = expertmode
@@ -357,6 +367,11 @@ namespace PriroTec.Persistence.Factory
                             }
 
                             mySqlCommand.CommandText += insertStr.Replace("##guid##", uniqueStr) + "; ";
+                            if (rowId == 0)
+                            {
+                                //Read back the new id
+                                mySqlCommand.CommandText += "SELECT LAST_INSERT_ID(); ";
+                            }
                             break;
                         case System.Data.DataRowState.Modified:
                             foreach (var pi in properties)
@@ -372,7 +387,7 @@ namespace PriroTec.Persistence.Factory
                                     }
                                     else
                                     {
-                                        mySqlCommand.Parameters.AddWithValue(paramStr + uniqueStr, ""); // DBNull.Value somhow doesn't work? 
+                                        mySqlCommand.Parameters.AddWithValue(paramStr + uniqueStr, Nullable.GetUnderlyingType(pi.PropertyType) != null ? DBNull.Value : (object)""); // Only a nullable property writes NULL
                                     }
                                 }
                             }
@@ -387,6 +402,7 @@ namespace PriroTec.Persistence.Factory
                 }
 
                 //Execute
+                Queue<int> insertedIds = new Queue<int>();
                 if (mySqlCommand.CommandText.Length > 0)
                 {
                     if (Logger.IsActive)
@@ -394,7 +410,32 @@ namespace PriroTec.Persistence.Factory
                         Logger.WriteLine("QUERY: " + mySqlCommand.CommandText);
                     }
 
-                    mySqlCommand.ExecuteNonQuery();
+                    using (MySqlDataReader reader = mySqlCommand.ExecuteReader())
+                    {
+                        do
+                        {
+                            while (reader.Read())
+                            {
+                                insertedIds.Enqueue(Convert.ToInt32(reader[0]));
+                            }
+                        }
+                        while (reader.NextResult());
+                    }
+                }
+
+                //As in Update: new ids, saved rows unchanged, then call after save
+                foreach (T item in items.Skip(j * takeAmountInt).Take(Math.Min(takeAmountInt, items.Count - (j * takeAmountInt))))
+                {
+                    System.Data.DataRowState state = (System.Data.DataRowState)type.GetProperty("RowState").GetValue(item);
+                    if (state == System.Data.DataRowState.Added && (int)type.GetProperty("Id").GetValue(item) == 0)
+                    {
+                        type.GetProperty("Id").SetValue(item, insertedIds.Dequeue());
+                    }
+                    if (state == System.Data.DataRowState.Added || state == System.Data.DataRowState.Modified)
+                    {
+                        type.GetProperty("RowState").SetValue(item, DataRowState.Unchanged);
+                    }
+                    type.GetMethod("AfterSaving").Invoke(item, null);
                 }
             }
         }
@@ -513,7 +554,7 @@ namespace PriroTec.Persistence.Factory
                                 }
                                 else
                                 {
-                                    cmd.Parameters.AddWithValue(paramStr, ""); // DBNull.Value somhow doesn't work? 
+                                    cmd.Parameters.AddWithValue(paramStr, Nullable.GetUnderlyingType(pi.PropertyType) != null ? DBNull.Value : (object)""); // Only a nullable property writes NULL
                                 }
                             }
                         }

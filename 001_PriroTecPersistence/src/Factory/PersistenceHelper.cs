@@ -91,70 +91,76 @@ namespace PriroTec.Persistence.Factory
 
             PersistenceList<T> result = new PersistenceList<T>();
 
-            while (reader.Read())
+            try
             {
-                object modelObject = Activator.CreateInstance(modelBaseType);
-
-                IEnumerable<System.Reflection.PropertyInfo> properties = modelBaseType.GetProperties();
-                foreach (System.Reflection.PropertyInfo p in properties)
+                while (reader.Read())
                 {
-                    if (IsPropertyDbValid(p))
+                    object modelObject = Activator.CreateInstance(modelBaseType);
+
+                    IEnumerable<System.Reflection.PropertyInfo> properties = modelBaseType.GetProperties();
+                    foreach (System.Reflection.PropertyInfo p in properties)
                     {
-                        try
+                        if (IsPropertyDbValid(p))
                         {
-                            //Dirty storage value assignment fix!
-                            if (reader[p.Name].GetType() == typeof(System.DBNull))
+                            try
                             {
-                                if (modelBaseType.GetProperty(p.Name).PropertyType == typeof(string))
+                                //Dirty storage value assignment fix!
+                                if (reader[p.Name].GetType() == typeof(System.DBNull))
                                 {
-                                    modelBaseType.GetProperty(p.Name).SetValue(modelObject, "", BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                    if (modelBaseType.GetProperty(p.Name).PropertyType == typeof(string))
+                                    {
+                                        modelBaseType.GetProperty(p.Name).SetValue(modelObject, "", BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                    }
+                                }
+                                else if (p.PropertyType == typeof(bool))
+                                {
+                                    modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetBoolean(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                }
+                                else if (reader[p.Name].GetType() == typeof(System.Int64) && p.PropertyType != typeof(long))
+                                {
+                                    modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetInt32(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                }
+                                else if (reader[p.Name].GetType() == typeof(byte[]))
+                                {
+                                    modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetString(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                }
+                                else//Details errors DO NOT REMOVE THEST LINES.
+                                {
+                                    modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader[p.Name], BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
                                 }
                             }
-                            else if (p.PropertyType == typeof(bool))
+                            catch (Exception e)
                             {
-                                modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetBoolean(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
+                                Logger.WriteLine("ERROR! " + p.Name + "-->" + e.Message + " --> DB Type: " + reader[p.Name].GetType().ToString() + " ModelType:" + modelBaseType.GetProperty(p.Name).PropertyType.ToString());
+                                throw;
                             }
-                            else if (reader[p.Name].GetType() == typeof(System.Int64))
-                            {
-                                modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetInt32(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
-                            }
-                            else if (reader[p.Name].GetType() == typeof(byte[]))
-                            {
-                                modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader.GetString(p.Name), BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
-                            }
-                            else//Details errors DO NOT REMOVE THEST LINES.
-                            {
-                                modelBaseType.GetProperty(p.Name).SetValue(modelObject, reader[p.Name], BindingFlags.Default, null, null, CultureInfo.InvariantCulture);
-                            }
-                        }
-                        catch (Exception e)
-                        {
-                            Logger.WriteLine("ERROR! " + p.Name + "-->" + e.Message + " --> DB Type: " + reader[p.Name].GetType().ToString() + " ModelType:" + modelBaseType.GetProperty(p.Name).PropertyType.ToString());
-                        }
 
-                        //Access on query
-                        PriroTec.Persistence.Attributes.AccessOnQuery[] accessOnQuery = (PriroTec.Persistence.Attributes.AccessOnQuery[])p.GetCustomAttributes(typeof(PriroTec.Persistence.Attributes.AccessOnQuery), false);
+                            //Access on query
+                            PriroTec.Persistence.Attributes.AccessOnQuery[] accessOnQuery = (PriroTec.Persistence.Attributes.AccessOnQuery[])p.GetCustomAttributes(typeof(PriroTec.Persistence.Attributes.AccessOnQuery), false);
 
-                        if (accessOnQuery.Length > 0 && accessOnQuery[0].AccessOnSelect)
-                        {
-                            Logger.WriteLine("AccessOnQuery for select " + p.Name);
+                            if (accessOnQuery.Length > 0 && accessOnQuery[0].AccessOnSelect)
+                            {
+                                Logger.WriteLine("AccessOnQuery for select " + p.Name);
 
-                            Type propertyType = p.GetValue(modelObject, null).GetType();
+                                Type propertyType = p.GetValue(modelObject, null)?.GetType();
+                            }
                         }
                     }
+
+                    if (modelBaseType.GetProperty("RowState") != null)
+                    {
+                        modelBaseType.GetProperty("RowState").SetValue(modelObject, DataRowState.Unchanged);
+                    }
+
+                    result.Add((T)modelObject);
                 }
 
-                if (modelBaseType.GetProperty("RowState") != null)
-                {
-                    modelBaseType.GetProperty("RowState").SetValue(modelObject, DataRowState.Unchanged);
-                }
-
-                result.Add((T)modelObject);
+                Logger.WriteLine("Query returned " + result.Count + " rows");
             }
-
-            Logger.WriteLine("Query returned " + result.Count + " rows");
-
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
 
             return result;
         }
